@@ -27,7 +27,7 @@ namespace LormeDor.Front.VelvoLia.Models
                 : value.ToString();
         }
 
-        public static T GetEnumValue<T>(string enumString)
+        public static T GetEnumValue<T>(this string enumString)
             where T : struct, IConvertible
         {
             // The generic constraint cannot require an enum in C# 7.3, so the check happens at run

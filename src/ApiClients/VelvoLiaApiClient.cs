@@ -6,7 +6,6 @@ using LormeDor.Front.VelvoLia.Models.DTOs.Instant.Request;
 using LormeDor.Front.VelvoLia.Models.DTOs.Instant.Response;
 
 using LormeDor.Front.VelvoLia.Models.DTOs.Common;
-using LormeDor.Front.VelvoLia.Models.DTOs.Bingo.Requests;
 using LormeDor.Front.VelvoLia.Models.DTOs.Numeric;
 using LormeDor.Front.VelvoLia.Models.DTOs.Numeric.Requests;
 using LormeDor.Front.VelvoLia.Properties;

@@ -1,4 +1,3 @@
-using LormeDor.Front.VelvoLia.Helpers;
 
 namespace LormeDor.Front.VelvoLia.Models.DTOs
 {
