@@ -99,7 +99,7 @@ namespace LormeDor.Front.VelvoLia.Models.ApiClients
                 }
 
                 var httpResponse = (HttpWebResponse)request.GetResponse();
-                response = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
+                using (var reader = new StreamReader(httpResponse.GetResponseStream())) response = reader.ReadToEnd();
                 if (Settings.Default.FullLogging)
                 {
                     PluginContext.Log.Info("Response:\n" + response);

@@ -114,7 +114,7 @@ namespace LormeDor.Front.VelvoLia.Models.ApiClients
                 // Non-2xx statuses throw WebException here, so reaching the next line means the
                 // server reported success.
                 httpResponse = (HttpWebResponse)request.GetResponse();
-                response = new StreamReader(httpResponse.GetResponseStream()).ReadToEnd();
+                using (var reader = new StreamReader(httpResponse.GetResponseStream())) response = reader.ReadToEnd();
                 if (Settings.Default.FullLogging)
                 {
                     PluginContext.Log.Info("Response:\n" + response);
