@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 
 namespace Stubs.BackOffice
 {
@@ -59,10 +58,10 @@ namespace Stubs.BackOffice
             RunMain(args, seed => new BackOfficeServer(seed), "backoffice-seed.json");
         }
 
-        protected override object Handle(HttpListenerRequest request, JToken body)
+        protected override object Handle(StubRequest request, JToken body)
         {
-            var path = request.Url.AbsolutePath;
-            var q = request.QueryString;
+            var path = request.Path;
+            var q = request.Query;
             if (path == "/resto/api/auth")
             {
                 if (q["login"] == null || !_data.Users.TryGetValue(q["login"], out string hash) || hash != q["pass"])
@@ -78,7 +77,7 @@ namespace Stubs.BackOffice
             }
             if (!path.StartsWith(V2))
                 throw new HttpError(404, "NOT_FOUND", $"Unknown path {path}");
-            if (!_keys.Contains(request.Cookies["key"]?.Value ?? ""))
+            if (!_keys.Contains(request.Cookies.TryGetValue("key", out string cookie) ? cookie : ""))
                 throw new HttpError(401, "UNAUTHORIZED", "Session key is missing or expired");
             bool includeDeleted = q["includeDeleted"] == "true";
             switch (path.Substring(V2.Length))

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 
 namespace Stubs.LotteryApi
 {
@@ -100,12 +99,12 @@ namespace Stubs.LotteryApi
             RunMain(args, seed => new LotteryApiServer(seed), "lottery-seed.json");
         }
 
-        protected override object Handle(HttpListenerRequest request, JToken body)
+        protected override object Handle(StubRequest request, JToken body)
         {
-            var path = request.Url.AbsolutePath;
+            var path = request.Path;
             if (!path.StartsWith(Api))
                 throw new HttpError(404, "NOT_FOUND", $"Unknown path {path}");
-            var q = request.QueryString;
+            var q = request.Query;
             switch (path.Substring(Api.Length))
             {
                 case "salesPoints":
