@@ -21,6 +21,8 @@ namespace LormeDor.Front.VelvoLia.Models
             // can be left partly filled.
             try
             {
+                // The re-check button runs this again, so the mapping is rebuilt from scratch.
+                LotteryHelper.ProductsList.Clear();
                 IikoApiClient iikoApiClient = new IikoApiClient();
                 VelvoLiaApiClient velvoLiaApiClient = new VelvoLiaApiClient();
                 var deletedProducts = new System.Collections.Generic.List<IikoEntity>();

@@ -493,8 +493,7 @@ namespace LormeDor.Front.VelvoLia.Models
                 PluginContext.Log.Warn($"Try get lottery info by id({item.Id})");
 
                 // For a storno order, the lottery data was cached under the original order's ID,
-                // so the lookup uses StornedOrderId. Deletion below always uses the current
-                // order's ID.
+                // so the lookup and the deletions use StornedOrderId.
                 if (LotteryCache.TryGetLotteryInfo(order.StornedOrderId.HasValue ? order.StornedOrderId.Value : order.Id, item.Id, out CacheLotteryInfo lotteryInfo))
                 {
                     // With no registration there can only be a reservation, and that is released.
@@ -506,7 +505,7 @@ namespace LormeDor.Front.VelvoLia.Models
                         // simply dropped.
                         if (lotteryInfo.ReserveTicketResponse == null)
                         {
-                            LotteryCache.DeleteCacheLotteryInfo(order.Id, item.Id);
+                            LotteryCache.DeleteCacheLotteryInfo(order.StornedOrderId ?? order.Id, item.Id);
                             PluginContext.Log.Info("Lottery is not reserved.");
                             return;
                         }
@@ -543,7 +542,7 @@ namespace LormeDor.Front.VelvoLia.Models
 
                             if (lotteryInfo.ReserveTicketResponse == null)
                             {
-                                LotteryCache.DeleteCacheLotteryInfo(order.Id, item.Id);
+                                LotteryCache.DeleteCacheLotteryInfo(order.StornedOrderId ?? order.Id, item.Id);
                                 PluginContext.Log.Info("Lottery is not reserved.");
                                 return;
                             }
@@ -592,7 +591,7 @@ namespace LormeDor.Front.VelvoLia.Models
 
             // This always runs, even after an error, a declined retry or a missing entry. The
             // line's cache entry is removed in every case.
-            LotteryCache.DeleteCacheLotteryInfo(order.Id, item.Id);
+            LotteryCache.DeleteCacheLotteryInfo(order.StornedOrderId ?? order.Id, item.Id);
         }
 
         /// <summary>
