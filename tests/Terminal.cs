@@ -2,7 +2,9 @@ using FrontHost;
 using Stubs.BackOffice;
 using Stubs.LotteryApi;
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 
@@ -17,12 +19,13 @@ namespace VelvoLia.Tests
     {
         private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         private readonly string _root = Path.Combine(Path.GetTempPath(), "velvolia-" + Guid.NewGuid().ToString("N"));
+        private readonly int _operatorPort;
 
         public Terminal(string salePlace = "SP-7701", string backOfficeSeed = "backoffice-seed.json")
         {
             Operator = new LotteryApiServer(Path.Combine(Bin, "lottery-seed.json"));
             BackOffice = new BackOfficeServer(Path.Combine(Bin, backOfficeSeed));
-            int operatorPort = FreePort(), backOfficePort = FreePort();
+            int operatorPort = _operatorPort = FreePort(), backOfficePort = FreePort();
             Operator.Start(operatorPort);
             BackOffice.Start(backOfficePort);
             Directory.CreateDirectory(PluginDirectory);
@@ -41,12 +44,24 @@ namespace VelvoLia.Tests
         public string PluginPath => Path.Combine(PluginDirectory, "LormeDor.Front.VelvoLia.dll");
         public string DataDirectory => Path.Combine(_root, "data");
 
-        /// <summary>Starts the plug-in in the host, types the script's lines and returns all the host wrote.</summary>
-        public string Run(string script)
+        /// <summary>
+        /// Starts the plug-in in the host, types the script's lines and returns all the host wrote.
+        /// A line "@name" is not typed: it runs the hook of that name, between two cashier steps.
+        /// </summary>
+        public string Run(string script, params (string name, Action action)[] hooks)
         {
             var output = new StringWriter();
-            Host.Serve(PluginPath, DataDirectory, new StringReader(script.Replace("\r", "")), output);
+            Host.Serve(PluginPath, DataDirectory, new ScriptReader(script, hooks), output);
             return output.ToString();
+        }
+
+        /// <summary>The text of a file the plug-in keeps in its data storage folder.</summary>
+        public string Data(string file) => File.ReadAllText(Path.Combine(DataDirectory, file));
+
+        public void RestartOperator()
+        {
+            Operator.Dispose();
+            Operator.Start(_operatorPort);
         }
 
         private static int FreePort()
@@ -69,6 +84,29 @@ namespace VelvoLia.Tests
             catch (IOException)
             {
             }
+        }
+    }
+
+    /// <summary>Types a script's lines; the host reads it from the plug-in's domain, and hooks run here.</summary>
+    public class ScriptReader : TextReader
+    {
+        private readonly Queue<string> _lines;
+        private readonly (string name, Action action)[] _hooks;
+
+        public ScriptReader(string script, (string name, Action action)[] hooks)
+        {
+            _lines = new Queue<string>(script.Replace("\r", "").Split('\n'));
+            _hooks = hooks;
+        }
+
+        public override string ReadLine()
+        {
+            while (_lines.Count > 0 && _lines.Peek().StartsWith("@"))
+            {
+                var name = _lines.Dequeue().Substring(1);
+                _hooks.First(x => x.name == name).action();
+            }
+            return _lines.Count > 0 ? _lines.Dequeue() : null;
         }
     }
 }

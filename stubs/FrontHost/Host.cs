@@ -16,6 +16,17 @@ namespace FrontHost
         /// <summary>Runs the plug-in on commands read from input, writing everything the cashier sees to output.</summary>
         public static int Serve(string pluginPath, string dataDirectory, TextReader input, TextWriter output)
         {
+            return Enter(pluginPath, dataDirectory, input, output, null);
+        }
+
+        /// <summary>Runs a public static method in the plug-in's domain, with PluginContext set up but no plug-in constructed.</summary>
+        public static void Invoke(string pluginPath, string dataDirectory, TextWriter output, MethodInfo action)
+        {
+            Enter(pluginPath, dataDirectory, new StringReader(""), output, action);
+        }
+
+        private static int Enter(string pluginPath, string dataDirectory, TextReader input, TextWriter output, MethodInfo action)
+        {
             pluginPath = Path.GetFullPath(pluginPath);
             // Mono's settings provider reads "<entry assembly>.config", not the domain's
             // configuration file, so the domain is entered through a copy of this host that sits
@@ -34,7 +45,8 @@ namespace FrontHost
             try
             {
                 // Only framework types cross over, so the copy is the first of this host loaded there.
-                domain.SetData(SessionKey, new object[] { pluginPath, Path.GetFullPath(dataDirectory), input, output });
+                domain.SetData(SessionKey, new object[] { pluginPath, Path.GetFullPath(dataDirectory), TextReader.Synchronized(input), TextWriter.Synchronized(output),
+                    action?.DeclaringType.AssemblyQualifiedName, action?.Name });
                 return domain.ExecuteAssembly(entry);
             }
             finally
@@ -53,8 +65,13 @@ namespace FrontHost
         private readonly TextReader _input;
         private readonly TextWriter _output;
 
-        public Session(string pluginPath, string dataDirectory, TextReader input, TextWriter output)
+        private readonly string _actionType;
+        private readonly string _actionName;
+
+        public Session(string pluginPath, string dataDirectory, TextReader input, TextWriter output, string actionType, string actionName)
         {
+            _actionType = actionType;
+            _actionName = actionName;
             _pluginPath = pluginPath;
             _dataDirectory = dataDirectory;
             _input = input;
@@ -65,6 +82,11 @@ namespace FrontHost
         {
             var front = new Front(_dataDirectory, _input, _output);
             PluginContext.Initialize(front, front, front, front);
+            if (_actionType != null)
+            {
+                Type.GetType(_actionType).GetMethod(_actionName).Invoke(null, null);
+                return 0;
+            }
             var pluginType = Assembly.LoadFrom(_pluginPath).GetTypes().First(x => typeof(IFrontPlugin).IsAssignableFrom(x) && !x.IsAbstract);
             IFrontPlugin plugin;
             try

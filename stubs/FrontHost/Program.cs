@@ -16,7 +16,7 @@ namespace FrontHost
         {
             // Inside the plug-in's domain that Host.Serve made: serve its session.
             if (AppDomain.CurrentDomain.GetData(Host.SessionKey) is object[] session)
-                return new Session((string)session[0], (string)session[1], (TextReader)session[2], (TextWriter)session[3]).Run();
+                return new Session((string)session[0], (string)session[1], (TextReader)session[2], (TextWriter)session[3], (string)session[4], (string)session[5]).Run();
             if (args.Length < 1)
             {
                 Console.Error.WriteLine("Usage: FrontHost.exe <plug-in DLL>");
