@@ -93,6 +93,7 @@ namespace LormeDor.Front.VelvoLia.Models
                 if (lotteryInfo.RegisterResponse == null)
                 {
                     lotteryInfo.IsRegisterResponseError = true;
+                    LotteryCache.AddOrUpdate(order.Id, item.Id, lotteryInfo);
                     PluginContext.Operations.AddErrorMessage($"Не удалось зарегистрировать {ticketNumber} билет. Произведите возврат оплаты.\n{VelvoLiaApiClient.LastRequestError}", "VelvoLiaPlugin");
                     PluginContext.Log.Warn($"Failed to register {ticketNumber} ticket. Refund.\n{VelvoLiaApiClient.LastRequestError}");
                     PrintHelper.PrintErrorCheque(order.Number, ticketNumber, "Бинго билет.", "");
@@ -117,6 +118,7 @@ namespace LormeDor.Front.VelvoLia.Models
                 if (lotteryInfo.RegisterResponse == null)
                 {
                     lotteryInfo.IsRegisterResponseError = true;
+                    LotteryCache.AddOrUpdate(order.Id, item.Id, lotteryInfo);
                     PluginContext.Operations.AddErrorMessage($"Не удалось зарегистрировать {ticketNumber} билет. Произведите возврат оплаты.\n{VelvoLiaApiClient.LastRequestError}", "VelvoLiaPlugin");
                     PluginContext.Log.Warn($"Failed to register {ticketNumber} ticket. Refund.\n{VelvoLiaApiClient.LastRequestError}");
                     PrintHelper.PrintErrorCheque(order.Number, ticketNumber, "Бинго купон.", "");
@@ -138,6 +140,7 @@ namespace LormeDor.Front.VelvoLia.Models
                 if (lotteryInfo.RegisterResponse == null)
                 {
                     lotteryInfo.IsRegisterResponseError = true;
+                    LotteryCache.AddOrUpdate(order.Id, item.Id, lotteryInfo);
                     PluginContext.Operations.AddErrorMessage($"Не удалось зарегистрировать {ticketNumber} билет. Произведите возврат оплаты.\n{VelvoLiaApiClient.LastRequestError}", "VelvoLiaPlugin");
                     PluginContext.Log.Warn($"Failed to register {ticketNumber} ticket. Refund.\n{VelvoLiaApiClient.LastRequestError}");
                     PrintHelper.PrintErrorCheque(order.Number, ticketNumber, "Числовая комбинация.", validateCombinationReques.ProductCode, validateCombinationReques.Numbers, validateCombinationReques.AddNumbers);
@@ -162,6 +165,7 @@ namespace LormeDor.Front.VelvoLia.Models
                 if (lotteryInfo.RegisterResponse == null)
                 {
                     lotteryInfo.IsRegisterResponseError = true;
+                    LotteryCache.AddOrUpdate(order.Id, item.Id, lotteryInfo);
                     PluginContext.Operations.AddErrorMessage($"Не удалось зарегистрировать {ticketNumber} билет. Произведите возврат оплаты.\n{VelvoLiaApiClient.LastRequestError}", "VelvoLiaPlugin");
                     PluginContext.Log.Warn($"Failed to register {ticketNumber} ticket. Refund.\n{VelvoLiaApiClient.LastRequestError}");
                     PrintHelper.PrintErrorCheque(order.Number, ticketNumber, "Числовой купон.", "");
@@ -184,6 +188,7 @@ namespace LormeDor.Front.VelvoLia.Models
                 if (lotteryInfo.RegisterResponse == null)
                 {
                     lotteryInfo.IsRegisterResponseError = true;
+                    LotteryCache.AddOrUpdate(order.Id, item.Id, lotteryInfo);
                     PluginContext.Operations.AddErrorMessage($"Не удалось зарегистрировать {ticketNumber} билет. Произведите возврат оплаты.\n{VelvoLiaApiClient.LastRequestError}", "VelvoLiaPlugin");
                     PluginContext.Log.Warn($"Failed to register {ticketNumber} ticket. Refund.\n{VelvoLiaApiClient.LastRequestError}");
                     PrintHelper.PrintErrorCheque(order.Number, ticketNumber, "Моментальный билет.", "");

@@ -121,14 +121,18 @@ namespace VelvoLia.Tests
             using (var terminal = new Terminal())
             {
                 var output = new StringWriter();
-                Host.Invoke(terminal.PluginPath, terminal.DataDirectory, output, typeof(PluginStartTests).GetMethod(nameof(DrawInfoProbe)));
+                Host.Invoke(terminal.PluginPath, terminal.DataDirectory, output, typeof(DrawInfoProbe).GetMethod(nameof(DrawInfoProbe.Run)));
 
                 Assert.Contains("DRAW {\"productType\":\"BINGO_LOTTERY\",\"productCode\":\"101010\",\"drawNumber\":\"0149\",\"drawDate\":\"2026-12-01T18:00:00Z\",\"main\":[5,17,23,38,41,56,62,74,80,88],\"sub\":[],\"ticketCount\":0,\"winAmount\":250000,\"jackpotFinal\":900000", output.ToString());
                 Assert.Contains("UNKNOWN True Draw 9999 of product 101010 not found", output.ToString());
             }
         }
+    }
 
-        public static void DrawInfoProbe()
+    /// <summary>Runs inside the plug-in's domain, where the plug-in's settings are read.</summary>
+    public static class DrawInfoProbe
+    {
+        public static void Run()
         {
             var client = new VelvoLiaApiClient();
             PluginContext.Log.Info("DRAW " + JsonConvert.SerializeObject(client.GetDrawInfo("101010", "0149")));
