@@ -544,6 +544,9 @@ namespace LormeDor.Front.VelvoLia.Models
                         if (_apiClient.CancelRegisterBingoTicket(lotteryInfo.RegisterRequest, tcket.TicketNumber))
                         {
                             PluginContext.Log.Info($"Registration canceled successfully");
+                            // Saved so that a retry of the dereservation below does not deregister again.
+                            lotteryInfo.RegisterResponse = null;
+                            LotteryCache.AddOrUpdate(order.StornedOrderId ?? order.Id, item.Id, lotteryInfo);
 
                             if (lotteryInfo.ReserveTicketResponse == null)
                             {

@@ -95,6 +95,19 @@ namespace VelvoLia.Tests
                 Assert.Contains("Reservation canceled successfully", output);
                 Assert.Equal("free", terminal.Operator.Tickets.Single(x => x.Number == "1010101000001").State);
             }
+
+            // A refund whose deregistration succeeds and whose dereservation is refused once: the
+            // retry releases the reservation without deregistering again.
+            using (var terminal = new Terminal())
+            {
+                var ticket = terminal.Operator.Tickets.Single(x => x.Number == "1010101000001");
+                var output = terminal.Run("new\n" + BingoETicket + "pay\n@other\nrefund\n@back\ny\nquit",
+                    ("other", () => ticket.Phone = "70000000000"), ("back", () => ticket.Phone = "79161234567"));
+
+                Assert.Single(Regex.Matches(output, "Registration canceled successfully"));
+                Assert.Contains("Reservation canceled successfully", output);
+                Assert.Equal("free", ticket.State);
+            }
         }
     }
 }
