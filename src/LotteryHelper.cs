@@ -847,7 +847,7 @@ namespace LormeDor.Front.VelvoLia.Models
                                                 string str1 = string.Empty;
                                                 if (n > rows)
                                                     break;
-                                                for (int index3 = num; index3 < n * columns; ++index3)
+                                                for (int index3 = num; index3 < n * columns && index3 < intNumbers.Count; ++index3)
                                                 {
                                                     string str2 = intNumbers[count].ToString();
                                                     if (str2 == "0")
@@ -867,7 +867,7 @@ namespace LormeDor.Front.VelvoLia.Models
                                                 }
                                                 numbers = numbers + str1 + "\n";
                                             }
-                                            while (n <= intNumbers.Count / columns);
+                                            while (n * columns < intNumbers.Count);
                                         }
                                         catch (Exception ex)
                                         {

@@ -78,7 +78,7 @@ namespace LormeDor.Front.VelvoLia.Models
                                 string lineValue = String.Empty;
                                 // Stops after rowsCount lines even if more numbers remain.
                                 if (lCount > rowsCount) break;
-                                for (int i = start; i < lCount * columnsCount; i++)
+                                for (int i = start; i < lCount * columnsCount && i < numbers.Count; i++)
                                 {
                                     var num = numbers[count].ToString();
                                     // A zero is printed as a four-space blank cell, so the
@@ -101,7 +101,7 @@ namespace LormeDor.Front.VelvoLia.Models
                                 }
                                 doc.Add(new XElement("center", new XElement("f2", lineValue ?? "")));
                             }
-                            while (lCount <= numbers.Count / columnsCount);
+                            while (lCount * columnsCount < numbers.Count);
                         }
                     }
                     else
@@ -207,7 +207,7 @@ namespace LormeDor.Front.VelvoLia.Models
                                     lCount++;
                                     string lineValue = String.Empty;
                                     if (lCount > rowsCount) break;
-                                    for (int i = start; i < lCount * columnsCount; i++)
+                                    for (int i = start; i < lCount * columnsCount && i < numbers.Count; i++)
                                     {
                                         var num = numbers[count].ToString();
                                         if(num == "0")
@@ -225,7 +225,7 @@ namespace LormeDor.Front.VelvoLia.Models
                                     } 
                                     doc.Add(new XElement("center", new XElement("f2", lineValue ?? "")));
                                 }
-                                while (lCount <= numbers.Count / columnsCount);
+                                while (lCount * columnsCount < numbers.Count);
                             }
                         }
                         else

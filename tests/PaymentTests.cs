@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -79,6 +80,17 @@ namespace VelvoLia.Tests
                                 "02  16  22      46              83  \n" +
                                 "03      30      49      70      86  \n" +
                                 "--------------------------------", output);
+            }
+
+            // A grid whose last row is only partly filled, in the confirmation and on the cheque.
+            using (var terminal = new Terminal())
+            {
+                var config = Path.Combine(terminal.PluginDirectory, "lotteryConfig.json");
+                File.WriteAllText(config, File.ReadAllText(config).Replace("9x3", "5x6"));
+                var output = terminal.Run("new\n" + BingoETicket + "pay\nquit");
+
+                Assert.Contains("      12              45  \n52  68  72        02  \n", output);
+                Assert.Contains("30      49      70  \n    86  \n--------------------------------", output);
             }
         }
 
