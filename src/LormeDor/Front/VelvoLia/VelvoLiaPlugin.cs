@@ -60,9 +60,9 @@ namespace LormeDor.Front.VelvoLia
 
             if(LotteryHelper.ProductsList != null)
             {
-                // Retries until every product id in ProductsList resolves; First throws while
-                // products created by GenerateProductsList have not yet reached the terminal, and
-                // that exception is recognised by its localized message text.
+                // Retries until every product id in ProductsList resolves; First throws an
+                // InvalidOperationException while products created by GenerateProductsList have
+                // not yet reached the terminal.
                 while (true)
                     try
                     {
@@ -80,10 +80,8 @@ namespace LormeDor.Front.VelvoLia
                         break;
                     } catch (Exception e)
                     {
-                        // This matches only the Russian runtime message for an empty First; on a
-                        // terminal with another UI culture the text differs and the exception is
-                        // rethrown instead of retried.
-                        if (e.Message.Contains("Последовательность не содержит соответствующий элемент")){
+                        // Recognised by its type, as the message text depends on the UI culture.
+                        if (e is InvalidOperationException){
                             await Task.Delay(10_000);
                             PluginContext.Log.Warn("Created products have not been uploaded to iikoFornt yet. Recheck after 10 seconds.");
                         } else
