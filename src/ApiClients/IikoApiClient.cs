@@ -205,8 +205,10 @@ namespace LormeDor.Front.VelvoLia.Models.ApiClients
             if (TrySendRequest("/resto/api/v2/entities/products/group/save", out string response, json, "", new Cookie("key", _token)))
             {
                 // The saved entity arrives wrapped in the Response field of the result and is
-                // deserialized a second time.
-                result = JsonConvert.DeserializeObject<IikoEntity>(JsonConvert.DeserializeObject<PostResponseResult>(response).Response.ToString());
+                // deserialized a second time; an ERROR result carries none and gives null.
+                var postResult = JsonConvert.DeserializeObject<PostResponseResult>(response);
+                if (postResult.Response != null)
+                    result = JsonConvert.DeserializeObject<IikoEntity>(postResult.Response.ToString());
             }
             LogOut();
             return result;
@@ -257,7 +259,9 @@ namespace LormeDor.Front.VelvoLia.Models.ApiClients
 
             if (TrySendRequest("/resto/api/v2/entities/products/save", out string response, json, "", new Cookie("key", _token)))
             {
-                result = JsonConvert.DeserializeObject<IikoEntity>(JsonConvert.DeserializeObject<PostResponseResult>(response).Response.ToString());
+                var postResult = JsonConvert.DeserializeObject<PostResponseResult>(response);
+                if (postResult.Response != null)
+                    result = JsonConvert.DeserializeObject<IikoEntity>(postResult.Response.ToString());
             }
 
             LogOut();
