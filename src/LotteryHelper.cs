@@ -148,6 +148,8 @@ namespace LormeDor.Front.VelvoLia.Models
                 }
                 else
                 {
+                    // The combination's ticket number is known only from the registration.
+                    ticketNumber = lotteryInfo.RegisterResponse.TicketNumber;
                     LotteryCache.AddOrUpdate(order.Id, item.Id, lotteryInfo);
                     PrintHelper.PrintLotteryCheque(lotteryInfo.SelectedProduct.ProductCode, lotteryInfo.SelectedProduct.ProductName, lotteryInfo.RegisterResponse.TicketNumber, lotteryInfo.RegisterResponse.DrawNumber, drawDate, request.Numbers, request.AddNumbers, lotteryInfo.RegisterResponse.TicketPrice, lotteryInfo.Phone);
                 }
