@@ -137,9 +137,9 @@ namespace LormeDor.Front.VelvoLia.Models
                         foreach (IikoEntity deletedProduct in deletedProducts)
                         {
                             // An entry whose value mentions the item's name is read as a failed
-                            // restore for that item.
+                            // restore for that item; an entry with no value names none.
                             if (result.FirstOrDefault(x
-                                => x.Value.Contains(deletedProduct.Name)) != null)
+                                => x.Value != null && x.Value.Contains(deletedProduct.Name)) != null)
                             {
                                 //Не получилось восстановить продукт, удаляем его из нашего списка, и создаём новый.
                                 var deletetedProductInList = LotteryHelper.ProductsList.First(x =>
