@@ -102,8 +102,13 @@ namespace LormeDor.Front.VelvoLia
 
             // StartPlugin also runs from the menu button; the check stops buttons and notification
             // handlers from being added twice, while the product matching and config reload above
-            // repeat on every call.
-            if (_isStarted) return;
+            // repeat on every call. The flag is taken under a lock, as the start may still be
+            // retrying when the button runs it again.
+            lock (_subscriptions)
+            {
+                if (_isStarted) return;
+                _isStarted = true;
+            }
 
             _subscriptions.Add(PluginContext.Operations.AddButtonToPluginsMenu("Регистрация выплаты по билету",
                 x =>
@@ -126,8 +131,6 @@ namespace LormeDor.Front.VelvoLia
             _subscriptions.Add(PluginContext.Notifications.CafeSessionClosing.Subscribe(e => CafeSessionClosing(e)));
             _subscriptions.Add(PluginContext.Notifications.BeforeDeleteNonPrintedItems.Subscribe(e => BeforeDeleteNonPrintedItems(e)));
             _subscriptions.Add(PluginContext.Notifications.BeforeDeletePrintedItems.Subscribe(e => BeforeDeletePrintedItems(e)));
-
-            _isStarted = true;
         }
 
         private void BeforeDeleteOrder((IOrder, IUser, IViewManager) obj)
