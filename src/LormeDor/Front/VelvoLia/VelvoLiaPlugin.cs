@@ -344,12 +344,14 @@ namespace LormeDor.Front.VelvoLia
 
         /// <summary>
         /// Releases every button and notification subscription added in the constructor and in
-        /// StartPlugin.
+        /// StartPlugin, and the exception handlers added in the constructor.
         /// </summary>
         public void Dispose()
         {
             foreach (var subscription in _subscriptions)
                 subscription.Dispose();
+            AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
+            TaskScheduler.UnobservedTaskException -= TaskScheduler_UnobservedTaskException;
         }
     }
 }
