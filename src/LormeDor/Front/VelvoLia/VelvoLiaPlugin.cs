@@ -169,7 +169,7 @@ namespace LormeDor.Front.VelvoLia
             {
                 PluginContext.Log.Info("Card slided:\n" + JsonConvert.SerializeObject(arg.Item1, Formatting.Indented));
 
-                var track = (arg.Item1).Track2;
+                var track = arg.Item1.Track2;
 
                 // Shorter tracks are not ours and are declined so other card handlers can still
                 // process them; the checks below read a 9-character prefix and a 1-character code
@@ -241,8 +241,8 @@ namespace LormeDor.Front.VelvoLia
             foreach (var orderItem in order.Items.Where(x => !x.Deleted))
             {
                 // Filled by RegisterLottery so the error message and error cheque can name the
-                // lottery even when registration fails partway.
-                string lotteryType = string.Empty;
+                // ticket even when registration fails partway.
+                string ticketNumber = string.Empty;
                 try
                 {
                     if (Properties.Settings.Default.FullLogging)
@@ -250,7 +250,7 @@ namespace LormeDor.Front.VelvoLia
 
                     if (LotteryCache.TryGetLotteryInfo(order.Id, orderItem.Id, out var lotteryInfo))
                     {
-                        LotteryHelper.RegisterLottery(order, orderItem, lotteryInfo, ref lotteryType);
+                        LotteryHelper.RegisterLottery(order, orderItem, lotteryInfo, ref ticketNumber);
                     }
                     else
                     {
@@ -262,11 +262,11 @@ namespace LormeDor.Front.VelvoLia
                 {
                     // Each item is registered independently; a failure on one still lets the
                     // remaining items be tried.
-                    PluginContext.Operations.AddErrorMessage($"Не удалось зарегистрировать {lotteryType} " +
+                    PluginContext.Operations.AddErrorMessage($"Не удалось зарегистрировать {ticketNumber} " +
                         $"билет. Произведите возврат оплаты.", "VelvoLiaPlugin");
                     PluginContext.Log.Warn($"{ex}");
 
-                    PrintHelper.PrintErrorCheque(order.Number, lotteryType, ex.Message ??"", "", null, null, "");
+                    PrintHelper.PrintErrorCheque(order.Number, ticketNumber, ex.Message ??"", "", null, null, "");
                 }
             }
         }
