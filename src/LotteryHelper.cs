@@ -641,11 +641,11 @@ namespace LormeDor.Front.VelvoLia.Models
                             // The 7th Track2 digit is used as a position in the declaration order
                             // of LottaryLogicCode, not as its numeric value. A non-digit or an
                             // out-of-range position throws and is reported by the catch below.
-                            var LottaryLogicCode = (LottaryLogicCode)Enum.GetValues(typeof(LottaryLogicCode)).GetValue(int.Parse(cardResult.Track2.Substring(6, 1)));
-                            if (LottaryLogicCode != LottaryLogicCode.Coupon)
+                            var logicCode = (LottaryLogicCode)Enum.GetValues(typeof(LottaryLogicCode)).GetValue(int.Parse(cardResult.Track2.Substring(6, 1)));
+                            if (logicCode != LottaryLogicCode.Coupon)
                             {
-                                PluginContext.Log.Warn($"The ticket type must be \"{LottaryLogicCode.Coupon.GetDescription()}\", you scan \"{LottaryLogicCode.GetDescription()}\".");
-                                _os.AddErrorMessage($"Тип билета должен быть \"{LottaryLogicCode.Coupon.GetDescription()}\", вы сканируете \"{LottaryLogicCode.GetDescription()}\".", "VelvoLiaPlugin");
+                                PluginContext.Log.Warn($"The ticket type must be \"{LottaryLogicCode.Coupon.GetDescription()}\", you scan \"{logicCode.GetDescription()}\".");
+                                _os.AddErrorMessage($"Тип билета должен быть \"{LottaryLogicCode.Coupon.GetDescription()}\", вы сканируете \"{logicCode.GetDescription()}\".", "VelvoLiaPlugin");
                                 return false;
                             }
                         }
@@ -688,11 +688,11 @@ namespace LormeDor.Front.VelvoLia.Models
                         _vm.ChangeProgressBarMessage("Проверяю билет...");
                         try
                         {
-                            var LottaryLogicCode = (LottaryLogicCode)Enum.GetValues(typeof(LottaryLogicCode)).GetValue(int.Parse(cardResult2.Track2.Substring(6, 1)));
-                            if (LottaryLogicCode != LottaryLogicCode.Ticket)
+                            var logicCode = (LottaryLogicCode)Enum.GetValues(typeof(LottaryLogicCode)).GetValue(int.Parse(cardResult2.Track2.Substring(6, 1)));
+                            if (logicCode != LottaryLogicCode.Ticket)
                             {
-                                PluginContext.Log.Warn($"The ticket type must be \"{LottaryLogicCode.Ticket.GetDescription()}\", you scan \"{LottaryLogicCode.GetDescription()}\".");
-                                _os.AddErrorMessage($"Тип билета должен быть \"{LottaryLogicCode.Ticket.GetDescription()}\", вы сканируете \"{LottaryLogicCode.GetDescription()}\".", "VelvoLiaPlugin");
+                                PluginContext.Log.Warn($"The ticket type must be \"{LottaryLogicCode.Ticket.GetDescription()}\", you scan \"{logicCode.GetDescription()}\".");
+                                _os.AddErrorMessage($"Тип билета должен быть \"{LottaryLogicCode.Ticket.GetDescription()}\", вы сканируете \"{logicCode.GetDescription()}\".", "VelvoLiaPlugin");
                                 return false;
                             }
                         }
@@ -1087,11 +1087,11 @@ namespace LormeDor.Front.VelvoLia.Models
                         _vm.ChangeProgressBarMessage("Проверяю купон...");
                         try
                         {
-                            var LottaryLogicCode = (LottaryLogicCode)Enum.GetValues(typeof(LottaryLogicCode)).GetValue(int.Parse(cardResult.Track2.Substring(6, 1)));
-                            if (LottaryLogicCode != LottaryLogicCode.Coupon)
+                            var logicCode = (LottaryLogicCode)Enum.GetValues(typeof(LottaryLogicCode)).GetValue(int.Parse(cardResult.Track2.Substring(6, 1)));
+                            if (logicCode != LottaryLogicCode.Coupon)
                             {
-                                PluginContext.Log.Warn($"The ticket type must be \"{LottaryLogicCode.Coupon.GetDescription()}\", you scan \"{LottaryLogicCode.GetDescription()}\".");
-                                _os.AddErrorMessage($"Тип билета должен быть \"{LottaryLogicCode.Coupon.GetDescription()}\", вы сканируете \"{LottaryLogicCode.GetDescription()}\".", "VelvoLiaPlugin");
+                                PluginContext.Log.Warn($"The ticket type must be \"{LottaryLogicCode.Coupon.GetDescription()}\", you scan \"{logicCode.GetDescription()}\".");
+                                _os.AddErrorMessage($"Тип билета должен быть \"{LottaryLogicCode.Coupon.GetDescription()}\", вы сканируете \"{logicCode.GetDescription()}\".", "VelvoLiaPlugin");
                                 return false;
                             }
                         }
@@ -1272,12 +1272,12 @@ namespace LormeDor.Front.VelvoLia.Models
                         _vm.ChangeProgressBarMessage("Проверяю билет...");
                         try
                         {
-                            var LottaryLogicCode = (LottaryLogicCode)Enum.GetValues(typeof(LottaryLogicCode)).GetValue(int.Parse(cardResult.Track2.Substring(6, 1)));
+                            var logicCode = (LottaryLogicCode)Enum.GetValues(typeof(LottaryLogicCode)).GetValue(int.Parse(cardResult.Track2.Substring(6, 1)));
                             // Both paper tickets and e-tickets are accepted for instant sale.
-                            if (LottaryLogicCode != LottaryLogicCode.Ticket && LottaryLogicCode != LottaryLogicCode.ETicket)
+                            if (logicCode != LottaryLogicCode.Ticket && logicCode != LottaryLogicCode.ETicket)
                             {
-                                PluginContext.Log.Warn($"The ticket type must be \"{LottaryLogicCode.Ticket.GetDescription()}\" or \"{LottaryLogicCode.ETicket.GetDescription()}\", you scan \"{LottaryLogicCode.GetDescription()}\".");
-                                _os.AddErrorMessage($"Тип билета должен быть \"{LottaryLogicCode.Ticket.GetDescription()}\" или \"{LottaryLogicCode.ETicket.GetDescription()}\", вы сканируете \"{LottaryLogicCode.GetDescription()}\".", "VelvoLiaPlugin");
+                                PluginContext.Log.Warn($"The ticket type must be \"{LottaryLogicCode.Ticket.GetDescription()}\" or \"{LottaryLogicCode.ETicket.GetDescription()}\", you scan \"{logicCode.GetDescription()}\".");
+                                _os.AddErrorMessage($"Тип билета должен быть \"{LottaryLogicCode.Ticket.GetDescription()}\" или \"{LottaryLogicCode.ETicket.GetDescription()}\", вы сканируете \"{logicCode.GetDescription()}\".", "VelvoLiaPlugin");
                                 return false;
                             }
                         }
