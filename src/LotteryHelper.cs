@@ -916,7 +916,7 @@ namespace LormeDor.Front.VelvoLia.Models
                             var product = PluginContext.Operations.GetProductById(productId);
                             // The line is added to the first guest with the price fixed to the
                             // service price.
-                            var orderProductItem = _os.AddOrderProductItem(1M, product, order, order.Guests.First(), null, VelvoLiaPlugin.Credentials, OrderItemCourse.DEFAULT_COURSE, new decimal?(price));
+                            var orderProductItem = _os.AddOrderProductItem(1M, product, order, order.Guests.First(), null, VelvoLiaPlugin.Credentials, OrderItemCourse.DEFAULT_COURSE, price);
                             // The cache key is the order ID plus the new line's ID. Registration
                             // and cancellation find the lottery data by this same pair.
                             LotteryCache.AddOrUpdate(order.Id, orderProductItem.Id, new CacheLotteryInfo()
@@ -990,7 +990,7 @@ namespace LormeDor.Front.VelvoLia.Models
                 var productId = LotteryHelper.ProductsList[lottaryProduct.ProductName];
 
                 var product = PluginContext.Operations.GetProductById(productId);
-                var orderProductItem = _os.AddOrderProductItem(1M, product, order, order.Guests.First(), null, VelvoLiaPlugin.Credentials, OrderItemCourse.DEFAULT_COURSE, new decimal?(price));
+                var orderProductItem = _os.AddOrderProductItem(1M, product, order, order.Guests.First(), null, VelvoLiaPlugin.Credentials, OrderItemCourse.DEFAULT_COURSE, price);
                 LotteryCache.AddOrUpdate(order.Id, orderProductItem.Id, new CacheLotteryInfo()
                 {
                     Phone = phone,
@@ -1038,7 +1038,7 @@ namespace LormeDor.Front.VelvoLia.Models
                 var productId = LotteryHelper.ProductsList[lottaryProduct.ProductName];
 
                 var product = PluginContext.Operations.GetProductById(productId);
-                var orderProductItem = _os.AddOrderProductItem(1M, product, order, order.Guests.First(), null, VelvoLiaPlugin.Credentials, OrderItemCourse.DEFAULT_COURSE, new decimal?(price));
+                var orderProductItem = _os.AddOrderProductItem(1M, product, order, order.Guests.First(), null, VelvoLiaPlugin.Credentials, OrderItemCourse.DEFAULT_COURSE, price);
                 LotteryCache.AddOrUpdate(order.Id, orderProductItem.Id, new CacheLotteryInfo()
                 {
                     Phone = phone,
@@ -1164,7 +1164,7 @@ namespace LormeDor.Front.VelvoLia.Models
                                 var productId = LotteryHelper.ProductsList[selectedProduct.ProductName];
 
                                 var product = PluginContext.Operations.GetProductById(productId);
-                                var orderProductItem = _os.AddOrderProductItem(1M, product, order, order.Guests.First(), null, VelvoLiaPlugin.Credentials, OrderItemCourse.DEFAULT_COURSE, new decimal?(price));
+                                var orderProductItem = _os.AddOrderProductItem(1M, product, order, order.Guests.First(), null, VelvoLiaPlugin.Credentials, OrderItemCourse.DEFAULT_COURSE, price);
                                 LotteryCache.AddOrUpdate(order.Id, orderProductItem.Id, new CacheLotteryInfo()
                                 {
                                     Phone = phone,
@@ -1222,7 +1222,7 @@ namespace LormeDor.Front.VelvoLia.Models
                 var productId = LotteryHelper.ProductsList[lottaryProduct.ProductName];
 
                 var product = PluginContext.Operations.GetProductById(productId);
-                var orderProductItem = _os.AddOrderProductItem(1M, product, order, order.Guests.First(), null, VelvoLiaPlugin.Credentials, OrderItemCourse.DEFAULT_COURSE, new decimal?(price));
+                var orderProductItem = _os.AddOrderProductItem(1M, product, order, order.Guests.First(), null, VelvoLiaPlugin.Credentials, OrderItemCourse.DEFAULT_COURSE, price);
                 LotteryCache.AddOrUpdate(order.Id, orderProductItem.Id, new CacheLotteryInfo()
                 {
                     Phone = phone,
@@ -1382,7 +1382,7 @@ namespace LormeDor.Front.VelvoLia.Models
                 var productId = LotteryHelper.ProductsList[lottaryProduct.ProductName];
 
                 var product = PluginContext.Operations.GetProductById(productId);
-                var orderProductItem = _os.AddOrderProductItem(1M, product, order, order.Guests.First(), null, VelvoLiaPlugin.Credentials, OrderItemCourse.DEFAULT_COURSE, new decimal?(price));
+                var orderProductItem = _os.AddOrderProductItem(1M, product, order, order.Guests.First(), null, VelvoLiaPlugin.Credentials, OrderItemCourse.DEFAULT_COURSE, price);
                 LotteryCache.AddOrUpdate(order.Id, orderProductItem.Id, new CacheLotteryInfo()
                 {
                     Phone = "",
@@ -2040,7 +2040,7 @@ namespace LormeDor.Front.VelvoLia.Models
             // minimum, x = y = 1 it gives 6!/(1!·5!) × 1 = 6. Callers multiply the result by
             // MinPrice to get the ticket price, so the value is a multiplier, not an amount of
             // money. minPrice is not used in the formula.
-            return (decimal)(Factorial(n) / (Factorial(n - m) * Factorial(m)) * Factorial(x) / (Factorial(x - y) * Factorial(y)));
+            return Factorial(n) / (Factorial(n - m) * Factorial(m)) * Factorial(x) / (Factorial(x - y) * Factorial(y));
         }
 
         /// <summary>
