@@ -834,9 +834,9 @@ namespace LormeDor.Front.VelvoLia.Models
                                             var col = lotteryInfoFromConfig.PrintTemplate.Grid.Split('x');
                                             int columns = int.Parse(col[0]); //количество колонок
                                             int rows = int.Parse(col[1]); //количество строк
-                                            int n = 0;
+                                            int row = 0;
                                             int count = 0;
-                                            int num = count;
+                                            int start = count;
                                             // This builds the ticket grid as text, row by row. A 0
                                             // in the numbers is an empty cell shown as six spaces.
                                             // Other numbers are padded to two digits and followed
@@ -845,31 +845,29 @@ namespace LormeDor.Front.VelvoLia.Models
                                             // error falls back to a comma-separated list.
                                             do
                                             {
-                                                ++n;
-                                                string str1 = string.Empty;
-                                                if (n > rows)
+                                                ++row;
+                                                string line = string.Empty;
+                                                if (row > rows)
                                                     break;
-                                                for (int index3 = num; index3 < n * columns && index3 < intNumbers.Count; ++index3)
+                                                for (int index = start; index < row * columns && index < intNumbers.Count; ++index)
                                                 {
-                                                    string str2 = intNumbers[count].ToString();
-                                                    if (str2 == "0")
+                                                    string number = intNumbers[count].ToString();
+                                                    if (number == "0")
                                                     {
-                                                        string str3 = str1 + "      ";
-                                                        ++num;
+                                                        line += "      ";
+                                                        ++start;
                                                         ++count;
-                                                        str1 = str3;
                                                     }
                                                     else
                                                     {
-                                                        string str3 = str1 + ((str2.Length == 1 ? 0.ToString() + str2 : str2) + "  ");
-                                                        ++num;
+                                                        line += (number.Length == 1 ? "0" + number : number) + "  ";
+                                                        ++start;
                                                         ++count;
-                                                        str1 = str3;
                                                     }
                                                 }
-                                                numbers = numbers + str1 + "\n";
+                                                numbers = numbers + line + "\n";
                                             }
-                                            while (n * columns < intNumbers.Count);
+                                            while (row * columns < intNumbers.Count);
                                         }
                                         catch (Exception ex)
                                         {
