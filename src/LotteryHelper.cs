@@ -760,16 +760,17 @@ namespace LormeDor.Front.VelvoLia.Models
                                 }
 
                                 // The two extra buttons are appended after the tickets, so an
-                                // index below index1 is always a ticket position in
+                                // index below showOthersIndex is always a ticket position in
                                 // response.Tickets.
-                                List<string> buttons2 = response.Tickets.Select(x => x.CombinationNumber).ToList();
-                                buttons2.Add("Показать другие");
-                                int index1 = buttons2.Count - 1;
-                                buttons2.Add("Любимые числа");
-                                int index2 = buttons2.Count - 1;
-                                // The default of index2 leads to entering favourite numbers again
-                                // when the list is empty and the cashier answers "Yes".
-                                int choice2 = index2;
+                                List<string> ticketButtons = response.Tickets.Select(x => x.CombinationNumber).ToList();
+                                ticketButtons.Add("Показать другие");
+                                int showOthersIndex = ticketButtons.Count - 1;
+                                ticketButtons.Add("Любимые числа");
+                                int favoriteNumbersIndex = ticketButtons.Count - 1;
+                                // The default of favoriteNumbersIndex leads to entering favourite
+                                // numbers again when the list is empty and the cashier answers
+                                // "Yes".
+                                int ticketChoice = favoriteNumbersIndex;
                                 if (response.Tickets.Count == 0)
                                 {
                                     // An empty list with no favourite numbers set means the
@@ -789,23 +790,23 @@ namespace LormeDor.Front.VelvoLia.Models
                                     if (!dialog.Value)
                                     {
                                         favoriteNumbers.Clear();
-                                        choice2 = index1;
+                                        ticketChoice = showOthersIndex;
                                     }
                                 }
                                 else
                                 {
-                                    choice2 = ShowChooserPopup(_vm, buttons2, "Бинго");
+                                    ticketChoice = ShowChooserPopup(_vm, ticketButtons, "Бинго");
                                 }
 
-                                if (choice2 == -1)
+                                if (ticketChoice == -1)
                                 {
                                     return false;
                                 }
-                                else if (choice2 == index1)
+                                else if (ticketChoice == showOthersIndex)
                                 {
                                     continue;
                                 }
-                                else if (choice2 == index2)
+                                else if (ticketChoice == favoriteNumbersIndex)
                                 {
                                     _vm.ShowOkPopup($"Бинго лотерея", $"Необходимо указать массив любимых чисел.\nМаксимум {favoriteNumbersCount} чис.");
                                     // On success the list is requested again with the new
@@ -821,7 +822,7 @@ namespace LormeDor.Front.VelvoLia.Models
                                 }
                                 else
                                 {
-                                    selectedTicket = response.Tickets[choice2];
+                                    selectedTicket = response.Tickets[ticketChoice];
 
                                     List<int> intNumbers = selectedTicket.Numbers;
                                     string numbers = string.Empty;
