@@ -1610,18 +1610,14 @@ namespace LormeDor.Front.VelvoLia.Models
                 {
                     var random = new Random();
                     int number = 0;
-                    int n = 0;
-                    bool isTrue = true;
                     do
                     {
-                        n++;
                         // The upper bound of Random.Next is exclusive, so the +1 makes the maximum
                         // value reachable.
                         number = random.Next(1, lotteryInfoFromConfig.MainNumbersMaxValue + 1);
                     }
                     while (numbersList.Contains(number));
-                    if (isTrue)
-                        numbersList.Add(number);
+                    numbersList.Add(number);
                 }
                 _vm.ShowOkPopup("Сгенерированны числа", string.Join<int>(", ", numbersList.ToArray()));
             }
@@ -1755,16 +1751,12 @@ namespace LormeDor.Front.VelvoLia.Models
                     {
                         var random = new Random();
                         int number = 0;
-                        int n = 0;
-                        bool isTrue = true;
                         do
                         {
-                            n++;
                             number = random.Next(1, lotteryInfoFromConfig.AdditionalNumbersMaxValue + 1);
                         }
                         while (result2.Contains(number));
-                        if (isTrue)
-                            result2.Add(number);
+                        result2.Add(number);
                     }
                     _vm.ShowOkPopup($"Сгенерированные дополнительные числа", string.Join<int>(", ", result2.ToArray()));
                 }
