@@ -1306,20 +1306,20 @@ namespace LormeDor.Front.VelvoLia.Models
                         }
                         return ProcessingInstantTicket(_vm, _os, order, cardResult.Track2, product);
                     case 1:
-                        var countrolTickeResult = _vm.ShowInputDialog("Просканируйте штрих код", InputDialogTypes.CardReader);
-                        if (countrolTickeResult == null)
+                        var controlTicketResult = _vm.ShowInputDialog("Просканируйте штрих код", InputDialogTypes.CardReader);
+                        if (controlTicketResult == null)
                         {
                             return false;
                         }
-                        var countrolTickeResult2 = countrolTickeResult as CardInputDialogResult;
-                        PluginContext.Log.Info(JsonConvert.SerializeObject(countrolTickeResult2));
+                        var controlCardResult = controlTicketResult as CardInputDialogResult;
+                        PluginContext.Log.Info(JsonConvert.SerializeObject(controlCardResult));
                         _vm.ChangeProgressBarMessage("Проверяю билет...");
 
-                        string productCode2 = countrolTickeResult2.Track2.Substring(0, 6);
-                        string ticketNumber = countrolTickeResult2.Track2;
+                        string productCode2 = controlCardResult.Track2.Substring(0, 6);
+                        string ticketNumber = controlCardResult.Track2;
                         // No lottery type filter is passed when checking a win, so any product
                         // recognised from the scan is checked.
-                        if (!TryGetProduct(_vm, countrolTickeResult2.Track2, productCode2, out ProductInfoBase product2, out LotteryTypeName lotteryTypeName2))
+                        if (!TryGetProduct(_vm, controlCardResult.Track2, productCode2, out ProductInfoBase product2, out LotteryTypeName lotteryTypeName2))
                         {
                             return false;
                         }
@@ -1622,7 +1622,7 @@ namespace LormeDor.Front.VelvoLia.Models
                 _vm.ShowOkPopup("Сгенерированны числа", string.Join<int>(", ", numbersList.ToArray()));
             }
 
-            var result2 = new List<int>();
+            var addNumbersList = new List<int>();
             // Additional numbers are collected only for products that allow them. Otherwise an
             // empty list is sent.
             if (selectedProduct.AddNumbersMax > 0)
@@ -1636,7 +1636,7 @@ namespace LormeDor.Front.VelvoLia.Models
                     {
                         if (continueFromNumber2 == 0)
                         {
-                            result2 = new List<int>();
+                            addNumbersList = new List<int>();
                         }
                         do
                         {
@@ -1644,15 +1644,15 @@ namespace LormeDor.Front.VelvoLia.Models
                             IInputDialogResult result;
                             while (true)
                             {
-                                result = _vm.ShowInputDialog($"Введите {continueFromNumber2} дополнительное число (от 1 до {lotteryInfoFromConfig.AdditionalNumbersMaxValue})\n{(result2.Count > 0 ? $"Выбранные числа: {string.Join<int>(", ", result2.ToArray())}" : "")}", InputDialogTypes.NumberInput);
+                                result = _vm.ShowInputDialog($"Введите {continueFromNumber2} дополнительное число (от 1 до {lotteryInfoFromConfig.AdditionalNumbersMaxValue})\n{(addNumbersList.Count > 0 ? $"Выбранные числа: {string.Join<int>(", ", addNumbersList.ToArray())}" : "")}", InputDialogTypes.NumberInput);
                                 if (result == null)
                                 {
-                                    if (result2.Count == 0)
+                                    if (addNumbersList.Count == 0)
                                     {
                                         break;
                                     }
 
-                                    int lastNumber = result2.Last();
+                                    int lastNumber = addNumbersList.Last();
                                     bool? dialog = _vm.ShowYesNoCancelPopup($"Лотерея", $"Удалить последнее введенное число - {lastNumber}?\n Да - удалить число\n Нет - оставить текущий набор чисел и продолжить регистрацию лотереи\n Отмена - продолжить заполнять список чисел");
                                     if (!dialog.HasValue)
                                     {
@@ -1660,7 +1660,7 @@ namespace LormeDor.Front.VelvoLia.Models
                                     }
                                     else if (dialog.Value)
                                     {
-                                        result2.Remove(result2.Last());
+                                        addNumbersList.Remove(addNumbersList.Last());
                                         continueFromNumber2--;
                                         continue;
                                     }
@@ -1669,7 +1669,7 @@ namespace LormeDor.Front.VelvoLia.Models
                                         break;
                                     }
                                 }
-                                else if (result2.Contains((result as NumberInputDialogResult).Number))
+                                else if (addNumbersList.Contains((result as NumberInputDialogResult).Number))
                                 {
                                     _vm.ShowErrorPopup("Число уже добавлено в массив.");
 
@@ -1690,28 +1690,28 @@ namespace LormeDor.Front.VelvoLia.Models
                                 break;
                             }
 
-                            result2.Add((result as NumberInputDialogResult).Number);
-                            if (selectedProduct.AddNumbersMin != 0 && result2.Count == selectedProduct.AddNumbersMin && selectedProduct.AddNumbersMin != selectedProduct.AddNumbersMax)
+                            addNumbersList.Add((result as NumberInputDialogResult).Number);
+                            if (selectedProduct.AddNumbersMin != 0 && addNumbersList.Count == selectedProduct.AddNumbersMin && selectedProduct.AddNumbersMin != selectedProduct.AddNumbersMax)
                             {
                                 // Here the main-number count is frozen at its final value and only
                                 // the additional-number factor grows. For example, with 5 main of
                                 // minimum 5 and 3 additional of minimum 2, the multiplier is 1 ×
                                 // C(3,2) = 3.
                                 _vm.ShowOkPopup($"Числовая лотерея", $"Каждое следующее число будет увеличивать стоимость билета, пропорционально их количеству." +
-                                                                      $"\nТекущая стоимость билета: {GetNumberETicketPrice(numbersList.Count, selectedProduct.MainNumbersMin, result2.Count, selectedProduct.AddNumbersMin, selectedProduct.MinPrice) * selectedProduct.MinPrice} руб" +
-                                                                      $"\nБудущая стоимость билета: {GetNumberETicketPrice(numbersList.Count, selectedProduct.MainNumbersMin, result2.Count + 1, selectedProduct.AddNumbersMin, selectedProduct.MinPrice) * selectedProduct.MinPrice} руб");
+                                                                      $"\nТекущая стоимость билета: {GetNumberETicketPrice(numbersList.Count, selectedProduct.MainNumbersMin, addNumbersList.Count, selectedProduct.AddNumbersMin, selectedProduct.MinPrice) * selectedProduct.MinPrice} руб" +
+                                                                      $"\nБудущая стоимость билета: {GetNumberETicketPrice(numbersList.Count, selectedProduct.MainNumbersMin, addNumbersList.Count + 1, selectedProduct.AddNumbersMin, selectedProduct.MinPrice) * selectedProduct.MinPrice} руб");
                             }
 
-                            else if (selectedProduct.AddNumbersMin != 0 && result2.Count > selectedProduct.AddNumbersMin && selectedProduct.AddNumbersMin != selectedProduct.AddNumbersMax)
+                            else if (selectedProduct.AddNumbersMin != 0 && addNumbersList.Count > selectedProduct.AddNumbersMin && selectedProduct.AddNumbersMin != selectedProduct.AddNumbersMax)
                             {
-                                _vm.ShowOkPopup($"Числовая лотерея", $"\nТекущая стоимость билета: {GetNumberETicketPrice(numbersList.Count, selectedProduct.MainNumbersMin, result2.Count, selectedProduct.AddNumbersMin, selectedProduct.MinPrice) * selectedProduct.MinPrice} руб" +
-                                                                      $"\nБудущая стоимость билета: {GetNumberETicketPrice(numbersList.Count, selectedProduct.MainNumbersMin, result2.Count + 1, selectedProduct.AddNumbersMin, selectedProduct.MinPrice) * selectedProduct.MinPrice} руб");
+                                _vm.ShowOkPopup($"Числовая лотерея", $"\nТекущая стоимость билета: {GetNumberETicketPrice(numbersList.Count, selectedProduct.MainNumbersMin, addNumbersList.Count, selectedProduct.AddNumbersMin, selectedProduct.MinPrice) * selectedProduct.MinPrice} руб" +
+                                                                      $"\nБудущая стоимость билета: {GetNumberETicketPrice(numbersList.Count, selectedProduct.MainNumbersMin, addNumbersList.Count + 1, selectedProduct.AddNumbersMin, selectedProduct.MinPrice) * selectedProduct.MinPrice} руб");
                             }
                         }
                         while (continueFromNumber2 < selectedProduct.AddNumbersMax);
-                        if (result2.Count != 0)
+                        if (addNumbersList.Count != 0)
                         {
-                            _vm.ShowOkPopup("Выбранные дополнительные числа", string.Join<int>(", ", result2.ToArray()));
+                            _vm.ShowOkPopup("Выбранные дополнительные числа", string.Join<int>(", ", addNumbersList.ToArray()));
                         }
                         else
                         {
@@ -1720,9 +1720,9 @@ namespace LormeDor.Front.VelvoLia.Models
                             return false;
                         }
 
-                        if (result2.Count < selectedProduct.AddNumbersMin)
+                        if (addNumbersList.Count < selectedProduct.AddNumbersMin)
                         {
-                            bool? dialog = _vm.ShowYesNoCancelPopup($"Числовая лотерея", $"Текущее кол-во чисел в массиве {result2.Count}, а должно быть {(selectedProduct.AddNumbersMin == selectedProduct.AddNumbersMax ? selectedProduct.AddNumbersMin.ToString() : $"{selectedProduct.AddNumbersMin}-{selectedProduct.AddNumbersMax}")} . Ввести числа по новой? " +
+                            bool? dialog = _vm.ShowYesNoCancelPopup($"Числовая лотерея", $"Текущее кол-во чисел в массиве {addNumbersList.Count}, а должно быть {(selectedProduct.AddNumbersMin == selectedProduct.AddNumbersMax ? selectedProduct.AddNumbersMin.ToString() : $"{selectedProduct.AddNumbersMin}-{selectedProduct.AddNumbersMax}")} . Ввести числа по новой? " +
                                                                                           "\nДа - повторно ввести массив чисел" +
                                                                                           "\nНет - продолжить ввод чисел в текущий массив" +
                                                                                           "\nОтмена - сгенерировать случайный массив чисел");
@@ -1737,16 +1737,16 @@ namespace LormeDor.Front.VelvoLia.Models
                             }
                             else
                             {
-                                continueFromNumber2 = result2.Count;
+                                continueFromNumber2 = addNumbersList.Count;
                             }
                         }
                     }
-                    while (result2.Count < selectedProduct.AddNumbersMin);
+                    while (addNumbersList.Count < selectedProduct.AddNumbersMin);
                 }
 
                 if (isAutoGenerate)
                 {
-                    result2 = new List<int>();
+                    addNumbersList = new List<int>();
                     for (int i = 0; i < selectedProduct.AddNumbersMin; i++)
                     {
                         var random = new Random();
@@ -1755,16 +1755,16 @@ namespace LormeDor.Front.VelvoLia.Models
                         {
                             number = random.Next(1, lotteryInfoFromConfig.AdditionalNumbersMaxValue + 1);
                         }
-                        while (result2.Contains(number));
-                        result2.Add(number);
+                        while (addNumbersList.Contains(number));
+                        addNumbersList.Add(number);
                     }
-                    _vm.ShowOkPopup($"Сгенерированные дополнительные числа", string.Join<int>(", ", result2.ToArray()));
+                    _vm.ShowOkPopup($"Сгенерированные дополнительные числа", string.Join<int>(", ", addNumbersList.ToArray()));
                 }
             }
 
             // The request holds the product, its current draw number, the main numbers and the
             // additional numbers, possibly empty.
-            validateTiketRequest = new NumericValidateCombinationRequest(selectedProduct.ProductCode, selectedProduct.DrawNumber, numbersList, result2);
+            validateTiketRequest = new NumericValidateCombinationRequest(selectedProduct.ProductCode, selectedProduct.DrawNumber, numbersList, addNumbersList);
             return true;
         }
 
