@@ -58,10 +58,10 @@ namespace LormeDor.Front.VelvoLia.Models
                     // order unreadable.
                     cacheItemInfo.ItemId = Guid.Parse(value.ToString());
                     itemsInfo.TryGetValue("lotteryInfo", out value);
-                    var test = JsonConvert.DeserializeObject<Dictionary<string, object>>(value.ToString());
+                    var lotteryInfoValues = JsonConvert.DeserializeObject<Dictionary<string, object>>(value.ToString());
                     cacheItemInfo.LotteryInfo = new CacheLotteryInfo();
                     object lotteryType;
-                    test.TryGetValue("type", out lotteryType);
+                    lotteryInfoValues.TryGetValue("type", out lotteryType);
                     // The stored "type" is read as a position in the enum's declared value list,
                     // not cast by value, so reordering or inserting CacheLotteryType members
                     // changes which type old cache entries decode to; an index past the last
@@ -71,7 +71,7 @@ namespace LormeDor.Front.VelvoLia.Models
                     // "tiketPrice" and so on), so they must stay in step with how CacheLotteryInfo
                     // is serialized; unknown keys fall to default and are ignored, and the "type"
                     // key itself is skipped that way.
-                    foreach (var cacheLotteryInfo in test)
+                    foreach (var lotteryInfoField in lotteryInfoValues)
                     {
                         // The type picks the concrete DTO class for the polymorphic request and
                         // response fields, so a new CacheLotteryType needs its own case here or
@@ -80,43 +80,43 @@ namespace LormeDor.Front.VelvoLia.Models
                         {
                             case CacheLotteryType.Bingo_Coupon:
                                 {
-                                    switch (cacheLotteryInfo.Key)
+                                    switch (lotteryInfoField.Key)
                                     {
                                         case "validateRequest":
-                                            cacheItemInfo.LotteryInfo.ValidateRequest = JsonConvert.DeserializeObject<BingoValidateCouponRequest>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.ValidateRequest = JsonConvert.DeserializeObject<BingoValidateCouponRequest>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "validateResponse":
-                                            cacheItemInfo.LotteryInfo.ValidateResponse = JsonConvert.DeserializeObject<DTOs.Bingo.BingoValidateResponse>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.ValidateResponse = JsonConvert.DeserializeObject<DTOs.Bingo.BingoValidateResponse>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "registerRequest":
-                                            cacheItemInfo.LotteryInfo.RegisterRequest = JsonConvert.DeserializeObject<BingoRegisterCouponRequest>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.RegisterRequest = JsonConvert.DeserializeObject<BingoRegisterCouponRequest>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "registerResponse":
-                                            cacheItemInfo.LotteryInfo.RegisterResponse = JsonConvert.DeserializeObject<BingoRegisterCouponResponse>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.RegisterResponse = JsonConvert.DeserializeObject<BingoRegisterCouponResponse>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "phone":
-                                            cacheItemInfo.LotteryInfo.Phone = cacheLotteryInfo.Value.ToString();
+                                            cacheItemInfo.LotteryInfo.Phone = lotteryInfoField.Value.ToString();
                                             break;
                                         case "tiketPrice":
                                             // Decimal.Parse uses the current culture, so the text
                                             // written for the price must match the separator of
                                             // the culture that reads it.
-                                            cacheItemInfo.LotteryInfo.TiketPrice = Decimal.Parse(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.TiketPrice = Decimal.Parse(lotteryInfoField.Value.ToString());
                                             break;
                                         case "selectedProduct":
-                                            cacheItemInfo.LotteryInfo.SelectedProduct = JsonConvert.DeserializeObject<ProductInfoBase>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.SelectedProduct = JsonConvert.DeserializeObject<ProductInfoBase>(lotteryInfoField.Value.ToString());
                                             break;
                                         // Numbers are restored for the bingo types only; the
                                         // numeric and instant types drop them on reload.
                                         case "numbers":
-                                            cacheItemInfo.LotteryInfo.Numbers = JsonConvert.DeserializeObject<List<int>>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.Numbers = JsonConvert.DeserializeObject<List<int>>(lotteryInfoField.Value.ToString());
                                             break;
                                         // A value that does not parse as a boolean leaves the flag
                                         // at its default instead of throwing.
                                         case "isRegisterResponseError":
                                             {
                                                 bool isRegisterResponse;
-                                                if (bool.TryParse(cacheLotteryInfo.Value.ToString(), out isRegisterResponse))
+                                                if (bool.TryParse(lotteryInfoField.Value.ToString(), out isRegisterResponse))
                                                     cacheItemInfo.LotteryInfo.IsRegisterResponseError = isRegisterResponse;
                                                 break;
                                             }
@@ -127,42 +127,42 @@ namespace LormeDor.Front.VelvoLia.Models
                                 }
                             case CacheLotteryType.Bingo_Tiket:
                                 {
-                                    switch (cacheLotteryInfo.Key)
+                                    switch (lotteryInfoField.Key)
                                     {
                                         case "validateRequest":
-                                            cacheItemInfo.LotteryInfo.ValidateRequest = JsonConvert.DeserializeObject<BingoValidateTicketRequest>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.ValidateRequest = JsonConvert.DeserializeObject<BingoValidateTicketRequest>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "validateResponse":
-                                            cacheItemInfo.LotteryInfo.ValidateResponse = JsonConvert.DeserializeObject<BingoValidateTiketResponse>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.ValidateResponse = JsonConvert.DeserializeObject<BingoValidateTiketResponse>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "registerRequest":
-                                            cacheItemInfo.LotteryInfo.RegisterRequest = JsonConvert.DeserializeObject<BingoRegisterTicketRequest>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.RegisterRequest = JsonConvert.DeserializeObject<BingoRegisterTicketRequest>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "registerResponse":
-                                            cacheItemInfo.LotteryInfo.RegisterResponse = JsonConvert.DeserializeObject<BingoRegisterTicketResponse>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.RegisterResponse = JsonConvert.DeserializeObject<BingoRegisterTicketResponse>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "phone":
-                                            cacheItemInfo.LotteryInfo.Phone = cacheLotteryInfo.Value.ToString();
+                                            cacheItemInfo.LotteryInfo.Phone = lotteryInfoField.Value.ToString();
                                             break;
                                         case "tiketPrice":
-                                            cacheItemInfo.LotteryInfo.TiketPrice = Decimal.Parse(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.TiketPrice = Decimal.Parse(lotteryInfoField.Value.ToString());
                                             break;
                                         case "selectedProduct":
-                                            cacheItemInfo.LotteryInfo.SelectedProduct = JsonConvert.DeserializeObject<ProductInfoBase>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.SelectedProduct = JsonConvert.DeserializeObject<ProductInfoBase>(lotteryInfoField.Value.ToString());
                                             break;
                                         // Only the ticket variant of this type carries a
                                         // reserve-ticket response; in the other types that key is
                                         // ignored.
                                         case "reserveTicketResponse":
-                                            cacheItemInfo.LotteryInfo.ReserveTicketResponse = JsonConvert.DeserializeObject<BingoReserveTicketResponse>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.ReserveTicketResponse = JsonConvert.DeserializeObject<BingoReserveTicketResponse>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "numbers":
-                                            cacheItemInfo.LotteryInfo.Numbers = JsonConvert.DeserializeObject<List<int>>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.Numbers = JsonConvert.DeserializeObject<List<int>>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "isRegisterResponseError":
                                             {
                                                 bool isRegisterResponse;
-                                                if (bool.TryParse(cacheLotteryInfo.Value.ToString(), out isRegisterResponse))
+                                                if (bool.TryParse(lotteryInfoField.Value.ToString(), out isRegisterResponse))
                                                     cacheItemInfo.LotteryInfo.IsRegisterResponseError = isRegisterResponse;
                                                 break;
                                             }
@@ -173,33 +173,33 @@ namespace LormeDor.Front.VelvoLia.Models
                                 }
                             case CacheLotteryType.Numeric_Combination:
                                 {
-                                    switch (cacheLotteryInfo.Key)
+                                    switch (lotteryInfoField.Key)
                                     {
                                         case "validateRequest":
-                                            cacheItemInfo.LotteryInfo.ValidateRequest = JsonConvert.DeserializeObject<NumericValidateCombinationRequest>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.ValidateRequest = JsonConvert.DeserializeObject<NumericValidateCombinationRequest>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "validateResponse":
-                                            cacheItemInfo.LotteryInfo.ValidateResponse = JsonConvert.DeserializeObject<NumericValidateCombinationResponse>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.ValidateResponse = JsonConvert.DeserializeObject<NumericValidateCombinationResponse>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "registerRequest":
-                                            cacheItemInfo.LotteryInfo.RegisterRequest = JsonConvert.DeserializeObject<NumericRegisterRequest>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.RegisterRequest = JsonConvert.DeserializeObject<NumericRegisterRequest>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "registerResponse":
-                                            cacheItemInfo.LotteryInfo.RegisterResponse = JsonConvert.DeserializeObject<NumericRegisterResponse>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.RegisterResponse = JsonConvert.DeserializeObject<NumericRegisterResponse>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "phone":
-                                            cacheItemInfo.LotteryInfo.Phone = cacheLotteryInfo.Value.ToString();
+                                            cacheItemInfo.LotteryInfo.Phone = lotteryInfoField.Value.ToString();
                                             break;
                                         case "tiketPrice":
-                                            cacheItemInfo.LotteryInfo.TiketPrice = Decimal.Parse(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.TiketPrice = Decimal.Parse(lotteryInfoField.Value.ToString());
                                             break;
                                         case "selectedProduct":
-                                            cacheItemInfo.LotteryInfo.SelectedProduct = JsonConvert.DeserializeObject<ProductInfoBase>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.SelectedProduct = JsonConvert.DeserializeObject<ProductInfoBase>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "isRegisterResponseError":
                                             {
                                                 bool isRegisterResponse;
-                                                if (bool.TryParse(cacheLotteryInfo.Value.ToString(), out isRegisterResponse))
+                                                if (bool.TryParse(lotteryInfoField.Value.ToString(), out isRegisterResponse))
                                                     cacheItemInfo.LotteryInfo.IsRegisterResponseError = isRegisterResponse;
                                                 break;
                                             }
@@ -210,33 +210,33 @@ namespace LormeDor.Front.VelvoLia.Models
                                 }
                             case CacheLotteryType.Numeric_Coupon:
                                 {
-                                    switch (cacheLotteryInfo.Key)
+                                    switch (lotteryInfoField.Key)
                                     {
                                         case "validateRequest":
-                                            cacheItemInfo.LotteryInfo.ValidateRequest = JsonConvert.DeserializeObject<NumericValidateCouponRequest>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.ValidateRequest = JsonConvert.DeserializeObject<NumericValidateCouponRequest>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "validateResponse":
-                                            cacheItemInfo.LotteryInfo.ValidateResponse = JsonConvert.DeserializeObject<NumericValidateCouponResponse>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.ValidateResponse = JsonConvert.DeserializeObject<NumericValidateCouponResponse>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "registerRequest":
-                                            cacheItemInfo.LotteryInfo.RegisterRequest = JsonConvert.DeserializeObject<NumericRegisterRequest>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.RegisterRequest = JsonConvert.DeserializeObject<NumericRegisterRequest>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "registerResponse":
-                                            cacheItemInfo.LotteryInfo.RegisterResponse = JsonConvert.DeserializeObject<NumericRegisterResponse>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.RegisterResponse = JsonConvert.DeserializeObject<NumericRegisterResponse>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "phone":
-                                            cacheItemInfo.LotteryInfo.Phone = cacheLotteryInfo.Value.ToString();
+                                            cacheItemInfo.LotteryInfo.Phone = lotteryInfoField.Value.ToString();
                                             break;
                                         case "tiketPrice":
-                                            cacheItemInfo.LotteryInfo.TiketPrice = Decimal.Parse(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.TiketPrice = Decimal.Parse(lotteryInfoField.Value.ToString());
                                             break;
                                         case "selectedProduct":
-                                            cacheItemInfo.LotteryInfo.SelectedProduct = JsonConvert.DeserializeObject<ProductInfoBase>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.SelectedProduct = JsonConvert.DeserializeObject<ProductInfoBase>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "isRegisterResponseError":
                                             {
                                                 bool isRegisterResponse;
-                                                if (bool.TryParse(cacheLotteryInfo.Value.ToString(), out isRegisterResponse))
+                                                if (bool.TryParse(lotteryInfoField.Value.ToString(), out isRegisterResponse))
                                                     cacheItemInfo.LotteryInfo.IsRegisterResponseError = isRegisterResponse;
                                                 break;
                                             }
@@ -247,33 +247,33 @@ namespace LormeDor.Front.VelvoLia.Models
                                 }
                             case CacheLotteryType.Instant_Ticket:
                                 {
-                                    switch (cacheLotteryInfo.Key)
+                                    switch (lotteryInfoField.Key)
                                     {
                                         case "validateRequest":
-                                            cacheItemInfo.LotteryInfo.ValidateRequest = JsonConvert.DeserializeObject<InstantValidateTicketRequest>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.ValidateRequest = JsonConvert.DeserializeObject<InstantValidateTicketRequest>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "validateResponse":
-                                            cacheItemInfo.LotteryInfo.ValidateResponse = JsonConvert.DeserializeObject<InstantValidateTiketResponse>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.ValidateResponse = JsonConvert.DeserializeObject<InstantValidateTiketResponse>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "registerRequest":
-                                            cacheItemInfo.LotteryInfo.RegisterRequest = JsonConvert.DeserializeObject<InstantRegisterTicketRequest>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.RegisterRequest = JsonConvert.DeserializeObject<InstantRegisterTicketRequest>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "registerResponse":
-                                            cacheItemInfo.LotteryInfo.RegisterResponse = JsonConvert.DeserializeObject<InstantRegisterTicketResponse>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.RegisterResponse = JsonConvert.DeserializeObject<InstantRegisterTicketResponse>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "phone":
-                                            cacheItemInfo.LotteryInfo.Phone = cacheLotteryInfo.Value.ToString();
+                                            cacheItemInfo.LotteryInfo.Phone = lotteryInfoField.Value.ToString();
                                             break;
                                         case "tiketPrice":
-                                            cacheItemInfo.LotteryInfo.TiketPrice = Decimal.Parse(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.TiketPrice = Decimal.Parse(lotteryInfoField.Value.ToString());
                                             break;
                                         case "selectedProduct":
-                                            cacheItemInfo.LotteryInfo.SelectedProduct = JsonConvert.DeserializeObject<ProductInfoBase>(cacheLotteryInfo.Value.ToString());
+                                            cacheItemInfo.LotteryInfo.SelectedProduct = JsonConvert.DeserializeObject<ProductInfoBase>(lotteryInfoField.Value.ToString());
                                             break;
                                         case "isRegisterResponseError":
                                             {
                                                 bool isRegisterResponse;
-                                                if (bool.TryParse(cacheLotteryInfo.Value.ToString(), out isRegisterResponse))
+                                                if (bool.TryParse(lotteryInfoField.Value.ToString(), out isRegisterResponse))
                                                     cacheItemInfo.LotteryInfo.IsRegisterResponseError = isRegisterResponse;
                                                 break;
                                             }
