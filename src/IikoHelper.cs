@@ -4,6 +4,7 @@ using LormeDor.Front.VelvoLia.Models.DTOs.iiko;
 using LormeDor.Front.VelvoLia.Properties;
 using Resto.Front.Api;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace LormeDor.Front.VelvoLia.Models
@@ -25,8 +26,8 @@ namespace LormeDor.Front.VelvoLia.Models
                 LotteryHelper.ProductsList.Clear();
                 IikoApiClient iikoApiClient = new IikoApiClient();
                 VelvoLiaApiClient velvoLiaApiClient = new VelvoLiaApiClient();
-                var deletedProducts = new System.Collections.Generic.List<IikoEntity>();
-                (System.Collections.Generic.List<IikoEntity> productsList, System.Collections.Generic.List<IikoEntity> groupsList, System.Collections.Generic.List<IikoEntity> measureUnitsList) =
+                var deletedProducts = new List<IikoEntity>();
+                (List<IikoEntity> productsList, List<IikoEntity> groupsList, List<IikoEntity> measureUnitsList) =
                     iikoApiClient.GetNomenclature();
                 // A null list means the nomenclature request failed; the error text comes from the
                 // client's last request.
@@ -73,7 +74,7 @@ namespace LormeDor.Front.VelvoLia.Models
                 }
 
 
-                System.Collections.Generic.List<ProductInfoBase> lotteryProducts =
+                List<ProductInfoBase> lotteryProducts =
                     velvoLiaApiClient.GetProductsList(new LotteryType(
                         $"{LotteryTypeName.NUMBER_LOTTERY}"));
                 lotteryProducts.AddRange(velvoLiaApiClient.GetProductsList(new LotteryType(
