@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 
 namespace LormeDor.Front.VelvoLia.Models.DTOs
 {
@@ -7,16 +8,16 @@ namespace LormeDor.Front.VelvoLia.Models.DTOs
     /// </summary>
     public class CancelRegisterTiketRequest
     {
-        [Newtonsoft.Json.JsonProperty("salePlaceInfo")]
+        [JsonProperty("salePlaceInfo")]
         public string SalePlaceInfo { get; set; }
 
-        [Newtonsoft.Json.JsonProperty("ticketNumber")]
+        [JsonProperty("ticketNumber")]
         public string TicketNumber { get; set; }
 
-        [Newtonsoft.Json.JsonProperty("operationId")]
+        [JsonProperty("operationId")]
         public string OperationId { get; set; }
 
-        [Newtonsoft.Json.JsonProperty("productCode")]
+        [JsonProperty("productCode")]
         public string ProductCode { get; set; }
 
         public CancelRegisterTiketRequest(IRegisterRequest registerRequest, string ticketNumber)
