@@ -60,11 +60,9 @@ namespace LormeDor.Front.VelvoLia.Models.ApiClients
                   (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None
                 );
 
-                string BaseUrl = Settings.Default.ApiBaseUrl;
-
                 // Plain concatenation, so ApiBaseUrl must end with a slash, because the relative
                 // paths here do not start with one.
-                string url = BaseUrl + additionalUrl;
+                string url = Settings.Default.ApiBaseUrl + additionalUrl;
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(url));
                                 
@@ -97,7 +95,7 @@ namespace LormeDor.Front.VelvoLia.Models.ApiClients
 
                 // The body is written only when JSON is present, so GET requests and query-string
                 // POSTs send no content.
-                if ((!string.IsNullOrEmpty(json)))
+                if (!string.IsNullOrEmpty(json))
                 {
                     if (Settings.Default.FullLogging)
                     {
@@ -125,7 +123,7 @@ namespace LormeDor.Front.VelvoLia.Models.ApiClients
             {
                 // Transport failures such as timeouts or DNS errors carry no Response, so the cast
                 // or stream read throws and the inner catch falls back to webex.Message.
-                string responseStr = string.Empty; ;
+                string responseStr = string.Empty;
                 try
                 {
                     using (var stream = ((HttpWebResponse)webex.Response).GetResponseStream())
@@ -135,7 +133,7 @@ namespace LormeDor.Front.VelvoLia.Models.ApiClients
                             responseStr = responseStr + reader.ReadToEnd();
                         }
                     }
-                    if ((!string.IsNullOrEmpty(responseStr)))
+                    if (!string.IsNullOrEmpty(responseStr))
                     {
                         // The error body is expected to be WebExceptionInfo JSON. If it is not
                         // JSON, parsing throws and the generic exception message is used instead.
@@ -148,7 +146,7 @@ namespace LormeDor.Front.VelvoLia.Models.ApiClients
                         responseStr = webex.Message;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     responseStr = webex.Message;
                 }
@@ -169,7 +167,7 @@ namespace LormeDor.Front.VelvoLia.Models.ApiClients
             string response;
             // The body is ignored, so this checks only that the service accepts the configured
             // sale place.
-            if (TrySendRequest("api/v1/salesPoints?salePlaceInfo=" + (Settings.Default.SalePlace), out response))
+            if (TrySendRequest("api/v1/salesPoints?salePlaceInfo=" + Settings.Default.SalePlace, out response))
             {
                 return true;
             }
@@ -256,8 +254,7 @@ namespace LormeDor.Front.VelvoLia.Models.ApiClients
             // Only success or failure is reported; any response body is ignored.
             var json = JsonConvert.SerializeObject(new BingoCancelReserveTicketRequest(productCode, phone, ticketNumber), Formatting.Indented);
             string response;
-            bool result = TrySendRequest("api/v1/lottery/reserveTicketCancel", out response, json, "");
-            return result;
+            return TrySendRequest("api/v1/lottery/reserveTicketCancel", out response, json, "");
         }
 
         /// <summary>
@@ -283,8 +280,7 @@ namespace LormeDor.Front.VelvoLia.Models.ApiClients
             // least 6 characters; see CancelRegisterTiketRequest.
             var json = JsonConvert.SerializeObject(new CancelRegisterTiketRequest(registerRequest, ticketNumber), Formatting.Indented);
             string response;
-            bool result = TrySendRequest("api/v1/user/registerTicketCancel", out response, json, "");
-            return result;
+            return TrySendRequest("api/v1/user/registerTicketCancel", out response, json, "");
         }
 
 
