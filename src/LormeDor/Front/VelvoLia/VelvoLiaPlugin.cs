@@ -70,9 +70,6 @@ namespace LormeDor.Front.VelvoLia
                         var message = "Matching iiko products with lottery products:";
                         foreach (var lotteryProduct in LotteryHelper.ProductsList)
                         {
-                            var filteredProducts = allIikoProducts.Where(x => x.Name == lotteryProduct.Key);
-                            // Lookup is by id; the name match above is computed but not used for
-                            // the log line.
                             var iikoNewProduct = allIikoProducts.First(x => x.Id == lotteryProduct.Value);
                             message += $"\n|| lottary: {lotteryProduct.Key} ||--|| iiko: {iikoNewProduct.Name}(articl:{iikoNewProduct.Number}) ||";
                         }
