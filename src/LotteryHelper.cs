@@ -546,9 +546,6 @@ namespace LormeDor.Front.VelvoLia.Models
                         if (_apiClient.CancelRegisterBingoTicket(lotteryInfo.RegisterRequest, tcket.TicketNumber))
                         {
                             PluginContext.Log.Info($"Registration canceled successfully");
-                            // Saved so that a retry of the dereservation below does not deregister again.
-                            lotteryInfo.RegisterResponse = null;
-                            LotteryCache.AddOrUpdate(order.StornedOrderId ?? order.Id, item.Id, lotteryInfo);
 
                             if (lotteryInfo.ReserveTicketResponse == null)
                             {
@@ -556,6 +553,10 @@ namespace LormeDor.Front.VelvoLia.Models
                                 PluginContext.Log.Info("Lottery is not reserved.");
                                 return;
                             }
+
+                            // Saved so that a retry of the dereservation below does not deregister again.
+                            lotteryInfo.RegisterResponse = null;
+                            LotteryCache.AddOrUpdate(order.StornedOrderId ?? order.Id, item.Id, lotteryInfo);
 
                             if (_apiClient.CancelReserveBingoTicket(lotteryInfo.ValidateRequest.ProductCode, lotteryInfo.ReserveTicketResponse.TicketNumber, lotteryInfo.Phone))
                             {
